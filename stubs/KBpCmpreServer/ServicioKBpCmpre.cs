@@ -171,7 +171,7 @@ namespace KBpCmpreServer
         {
             try
             {
-                pDataOUT = Consultar((string)pDataIN[0], pDataIN.Skip(1).ToArray()).ToArray();
+                pDataOUT = Consultar((string)pDataIN[0], pDataIN.Skip(1).ToArray()).ToArray<object>();
                 pStError = "";
                 return 0;
             }
