@@ -41,8 +41,9 @@ namespace KBpCmpreBD
         /// </summary>
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
-        /// Retries once after reconnecting on CommunicationException or TimeoutException. A failure
-        /// during the retry is not caught here and reaches the COM caller as is.
+        /// Retries once after reconnecting on CommunicationException. A failure during the retry is
+        /// not caught here and reaches the COM caller as is. A timeout reconnects without a retry,
+        /// because the server may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -73,10 +74,7 @@ namespace KBpCmpreBD
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return DBNull.Value;
-                return result;
+                throw new COMException(ex.GetType().FullName + Message);
 
 
             }
@@ -502,8 +500,8 @@ namespace KBpCmpreBD
         }
 
         /// <summary>
-        /// Like AS_ApplyUpdates, this retries once after reconnecting. The retry also runs the SQL
-        /// a second time if the first attempt reached the server before the connection failed.
+        /// Like AS_ApplyUpdates, this retries once after reconnecting on CommunicationException,
+        /// and a timeout reconnects without a retry, because the server may already have run the SQL.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -531,11 +529,7 @@ namespace KBpCmpreBD
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] parametros = (object[])pDataIN;
-                object[] parametrosOu;
-                int result = com.EjecutarSQL(parametros, out parametrosOu, out pStError);
-                pDataOUT = parametrosOu;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KBpCmpreServer;
@@ -71,6 +72,15 @@ namespace KBpCmpreBD.Tests
             foreach (KBpCmpre cliente in pClientes)
                 cliente.BuscarFechaServidor();
             g_host.Abort();
+        }
+
+        /// <summary>
+        /// Gives the channel of g_servidor a wait shorter than an insert into PAGOS takes on the server.
+        /// </summary>
+        void AcortarEspera()
+        {
+            var canal = (IContextChannel)typeof(KBpCmpre).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g_servidor);
+            canal.OperationTimeout = TimeSpan.FromMilliseconds(200);
         }
 
         [Fact]
@@ -212,10 +222,28 @@ namespace KBpCmpreBD.Tests
             Assert.Equal("", Registros("ZONAS", -1, out registros, "", ref parametros));
             CerrarServidor(g_servidor);
             AbrirServidor();
+            Assert.Contains("inactividad", Assert.Throws<COMException>(() => Sql("SELECT * FROM ZONAS")).Message);
             Assert.Empty(Sql("SELECT * FROM ZONAS"));
             g_servidor.AsignaEmpresa(new object[] { "E02" });
             g_servidor.Generic(new object[0], out datos);
             Assert.Equal("ana", ((object[])datos)[0]);
+        }
+
+        [Fact]
+        public void Tras_un_tiempo_agotado_reconecta_sin_repetir_la_escritura()
+        {
+            object datos, dueno = null;
+            string error;
+            int errores;
+            Login("ana", out datos, out error);
+            Sql("CREATE TABLE PAGOS (ID)");
+            Sql("CREATE TABLE DEMORAS (N)");
+            Sql("CREATE TRIGGER DEMORA AFTER INSERT ON PAGOS BEGIN INSERT INTO DEMORAS WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 5000000) SELECT COUNT(*) FROM c; END");
+            AcortarEspera();
+            Assert.Contains("inactividad", Assert.Throws<COMException>(() => g_servidor.EjecutarSQL(new object[] { "INSERT INTO PAGOS VALUES (?)", 1 }, out datos, out error)).Message);
+            AcortarEspera();
+            Assert.Contains("inactividad", Assert.Throws<COMException>(() => g_servidor.AS_ApplyUpdates("PAGOS", "2", 0, out errores, ref dueno)).Message);
+            Assert.Equal(2L, ((object[])Sql("SELECT COUNT(*) FROM PAGOS")[0])[0]);
         }
 
         [Fact]
