@@ -558,7 +558,9 @@ namespace KBpCmpreBD
            
                 g_valueA = valueA;
                 g_valueB = valueB;
-            // Replaces the channel without closing the previous one.
+            // Aborts the previous channel before replacing it.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IKBpCmpreWCF>(valueA, valueB).Channel;
         }
 
