@@ -16,7 +16,7 @@ namespace KBpCmpreBD
         /// <summary>
         /// Must be called before any other member; it creates the service channel.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 

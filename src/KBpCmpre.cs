@@ -32,8 +32,8 @@ namespace KBpCmpreBD
         /// The two arguments of the last Set_Appserver call, kept so a reconnect builds a channel
         /// to the same service.
         /// </summary>
-        private String g_valueA;
-        private String g_valueB;
+        private String g_Servidor;
+        private String g_Servicio;
 
         /// <summary>
         /// Shown to the user in place of the exception text when a call times out, or for some
@@ -545,23 +545,23 @@ namespace KBpCmpreBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Servicio);
             // The login result replaces g_data_out and g_Txterror. A result of 1 aborts the retry
             // with the server's error text.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException((string)g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
             
            
-                g_valueA = valueA;
-                g_valueB = valueB;
+                g_Servidor = pStServidor;
+                g_Servicio = pStServicio;
             // Aborts the previous channel before replacing it.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<ServiceReference.IKBpCmpreWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKBpCmpreWCF>(pStServidor, pStServicio).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
