@@ -508,9 +508,9 @@ namespace KBpCmpreBD
             try
             {
                 object[] parametros = (object[])pDataIN;
-                object[] parametrosOu;
-                int result = com.EjecutarSQL(parametros, out parametrosOu, out pStError);
-                pDataOUT = parametrosOu;
+                object[] parametrosOut;
+                int result = com.EjecutarSQL(parametros, out parametrosOut, out pStError);
+                pDataOUT = parametrosOut;
                 return result;
             }
             catch(FaultException ex)
@@ -521,9 +521,9 @@ namespace KBpCmpreBD
             {
                 InicializaServer();
                 object[] parametros = (object[])pDataIN;
-                object[] parametrosOu;
-                int result = com.EjecutarSQL(parametros, out parametrosOu, out pStError);
-                pDataOUT = parametrosOu;
+                object[] parametrosOut;
+                int result = com.EjecutarSQL(parametros, out parametrosOut, out pStError);
+                pDataOUT = parametrosOut;
                 return result;
             }
             catch (TimeoutException ex)
