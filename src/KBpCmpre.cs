@@ -453,8 +453,7 @@ namespace KBpCmpreBD
             try
             {
                 object[] parametros = (object[])pDataIN;
-                int result = com.GenerarRMT(parametros);
-                return result;
+                return com.GenerarRMT(parametros);
             }
             catch(FaultException ex)
             {
@@ -549,7 +548,7 @@ namespace KBpCmpreBD
             // The login result replaces g_data_out and g_Txterror. A result of 1 aborts the retry
             // with the server's error text.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
-                throw new COMException((string)g_Txterror);
+                throw new COMException(g_Txterror);
         }
 
         public void Set_Appserver(string pStServidor, string pStServicio)
